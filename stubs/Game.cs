@@ -75,6 +75,13 @@ namespace RoR2
         public HealthComponent victim;
         public TeamIndex attackerTeamIndex, victimTeamIndex;
         public float damageDealt;
+
+        // Built as the game does for a hit, the teams taken from the bodies.
+        public DamageReport(DamageInfo damageInfo, CharacterBody attacker, CharacterBody victim)
+        {
+            this.damageInfo = damageInfo; attackerBody = attacker; victimBody = victim; this.victim = victim.gameObject.GetComponent<HealthComponent>();
+            attackerTeamIndex = attacker.teamIndex; victimTeamIndex = victim.teamIndex; damageDealt = damageInfo.damage;
+        }
     }
 
     public static class GlobalEventManager
@@ -98,6 +105,8 @@ namespace RoR2
         readonly List<(BuffDef buff, float end)> timedBuffs = new();
         public Inventory inventory;
         public float damage;
+        public TeamIndex teamIndex;
+        void Awake() => inventory = gameObject.GetComponent<Inventory>();
         // Each stack ends on its own once the game clock reaches its time.
         public void AddTimedBuff(BuffDef buff, float duration) => timedBuffs.Add((buff, Run.time + duration));
         public int GetBuffCount(BuffDef buff) => timedBuffs.Count(t => t.buff == buff && t.end > Run.time);
@@ -130,20 +139,20 @@ namespace RoR2
 
     public static class EffectManager
     {
-        public static readonly List<(string prefab, Vector3 origin, float scale, string sound)> spawned = new();
+        public static readonly List<(float time, string prefab, Vector3 origin, float scale, string sound)> spawned = new();
 
         // An effect never added to the catalog is refused, as the game does.
         public static void SpawnEffect(GameObject prefab, EffectData data, bool transmit)
         {
             if (RoR2Application.effects.Contains(prefab))
-                spawned.Add((prefab.name, data.origin, data.scale, prefab.GetComponent<EffectComponent>()?.soundName));
+                spawned.Add((Run.time, prefab.name, data.origin, data.scale, prefab.GetComponent<EffectComponent>()?.soundName));
         }
     }
 
     public sealed class BlastAttack
     {
         public enum FalloffModel { None, Linear }
-        public static readonly List<BlastAttack> fired = new();
+        public static readonly List<(float time, BlastAttack blast)> fired = new();
         public GameObject attacker, inflictor;
         public TeamIndex teamIndex;
         public AttackerFiltering attackerFiltering;
@@ -154,7 +163,7 @@ namespace RoR2
         public DamageTypeExtended damageType;
         public ProcChainMask procChainMask;
         public FalloffModel falloffModel = FalloffModel.Linear;
-        public void Fire() => fired.Add(this);
+        public void Fire() => fired.Add((Run.time, this));
     }
 
     public static class BodyCatalog { public static readonly List<GameObject> allBodyPrefabs = new(); }
@@ -188,6 +197,9 @@ namespace RoR2
             foreach (var pair in groups) runtime[pair.Key.itemIndex] = pair.Value;
         }
     }
+
+    public static class ItemCatalog { public static ItemDef Find(string name) => RoR2Application.items.Find(i => i.name == name); }
+    public static class BuffCatalog { public static BuffDef Find(string name) => RoR2Application.buffs.Find(b => b.name == name); }
 
     public static class Language
     {
