@@ -12,19 +12,17 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; }
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class BepInDependency : Attribute
     {
         public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public BepInDependency(string guid, DependencyFlags flags) { DependencyGUID = guid; Flags = flags; }
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
+        // Dependencies are not resolved: the host loads what it is given.
+        public BepInDependency(string guid, DependencyFlags flags) { }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

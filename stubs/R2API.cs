@@ -44,8 +44,6 @@ namespace R2API.Utils
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public sealed class NetworkCompatibility : Attribute
     {
-        public NetworkCompatibility(CompatibilityLevel level, VersionStrictness strictness) { Level = level; Strictness = strictness; }
-        public CompatibilityLevel Level { get; }
-        public VersionStrictness Strictness { get; }
+        public NetworkCompatibility(CompatibilityLevel level, VersionStrictness strictness) { }
     }
 }
