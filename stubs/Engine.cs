@@ -14,14 +14,9 @@ namespace UnityEngine
         public virtual string name { get; set; }
         public static implicit operator bool(Object obj) => obj != null && !obj.destroyed;
 
-        public static GameObject Instantiate(GameObject original, Transform parent)
-        {
-            var copy = Copy(original, parent); copy.name = original.name + "(Clone)"; return copy;
-        }
-
         // Component fields are copied and arrays cloned, so changing the copy never changes the
         // original; the children are copied the same way.
-        static GameObject Copy(GameObject source, Transform parent)
+        public static GameObject Instantiate(GameObject source, Transform parent)
         {
             var copy = new GameObject(source.name) { active = source.active };
             foreach (var component in source.components.Where(c => !(c is Transform)))
@@ -33,7 +28,7 @@ namespace UnityEngine
                 clone.gameObject = copy; copy.components.Add(clone);
             }
             copy.transform.SetParent(parent);
-            foreach (var child in source.transform.children) Copy(child.gameObject, copy.transform);
+            foreach (var child in source.transform.children) Instantiate(child.gameObject, copy.transform);
             return copy;
         }
 
@@ -97,8 +92,7 @@ namespace UnityEngine
 
     public sealed class Transform : Component
     {
-        internal readonly List<Transform> children = new();
-        public Transform parent { get; private set; }
+        internal readonly List<Transform> children = new(); Transform parent;
 
         public void SetParent(Transform newParent)
         {
@@ -106,10 +100,7 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new();
-    }
+    public class ScriptableObject : Object { public static T CreateInstance<T>() where T : ScriptableObject, new() => new(); }
 
     public struct Color
     {
@@ -127,30 +118,17 @@ namespace UnityEngine
         static byte Byte(float value) => (byte)Mathf.Round(Mathf.Clamp01(value) * 255f);
     }
 
-    public struct Color32
-    {
-        public byte r, g, b, a;
-        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    }
+    public struct Color32 { public byte r, g, b, a; public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; } }
 
-    public struct Vector2
-    {
-        public float x, y;
-        public Vector2(float x, float y) { this.x = x; this.y = y; }
-    }
+    public struct Vector2 { public float x, y; public Vector2(float x, float y) { this.x = x; this.y = y; } }
 
     public struct Vector3
     {
-        public float x, y, z;
-        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+        public float x, y, z; public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
-    public struct Rect
-    {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    }
+    public struct Rect { public float x, y, width, height; public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; } }
 
     public static class Mathf
     {
@@ -177,10 +155,8 @@ namespace UnityEngine
     public class Texture : Object
     {
         internal Color32[] pixels = new Color32[0];
-        public int width { get; private set; }
-        public int height { get; private set; }
-        public FilterMode filterMode;
-        public TextureWrapMode wrapMode;
+        public int width { get; private set; } public int height { get; private set; }
+        public FilterMode filterMode; public TextureWrapMode wrapMode;
         internal void Resize(int newWidth, int newHeight) { width = newWidth; height = newHeight; pixels = new Color32[newWidth * newHeight]; }
     }
 
@@ -211,9 +187,7 @@ namespace UnityEngine
         public static RenderTexture active;
 
         public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-        {
-            var texture = new RenderTexture(); texture.Resize(width, height); return texture;
-        }
+        { var texture = new RenderTexture(); texture.Resize(width, height); return texture; }
 
         public static void ReleaseTemporary(RenderTexture texture) => Destroy(texture);
     }
@@ -224,10 +198,7 @@ namespace UnityEngine
             Array.Copy(source.pixels, dest.pixels, Math.Min(source.pixels.Length, dest.pixels.Length));
     }
 
-    public static class SystemInfo
-    {
-        public static Rendering.GraphicsDeviceType graphicsDeviceType = Rendering.GraphicsDeviceType.Vulkan;
-    }
+    public static class SystemInfo { public static Rendering.GraphicsDeviceType graphicsDeviceType = Rendering.GraphicsDeviceType.Vulkan; }
 
     public static class ImageConversion
     {
@@ -245,10 +216,8 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
+        public Texture2D texture { get; private set; } public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; } public float pixelsPerUnit { get; private set; }
 
         // The pivot is given normalised and kept in pixels, as Unity reports it.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new()
@@ -258,8 +227,7 @@ namespace UnityEngine
     // Properties exist once set, as a shader's would.
     public sealed class Material : Object
     {
-        readonly Dictionary<string, object> properties = new();
-        readonly HashSet<string> keywords = new();
+        readonly Dictionary<string, object> properties = new(); readonly HashSet<string> keywords = new();
 
         public Material() { }
         public Material(Material source) { name = source.name; properties = new(source.properties); keywords = new(source.keywords); }
@@ -293,11 +261,8 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Networking
 {
-    public static class NetworkServer
-    {
-        // True while the host runs as server.
-        public static bool active;
-    }
+    // True while the host runs as server.
+    public static class NetworkServer { public static bool active; }
 }
 
 namespace UnityEngine.AddressableAssets
@@ -311,12 +276,7 @@ namespace UnityEngine.AddressableAssets
             new(assets.TryGetValue(key, out var asset) ? asset as T : null);
     }
 
-    public readonly struct AsyncOperationHandle<T>
-    {
-        readonly T result;
-        public AsyncOperationHandle(T result) => this.result = result;
-        public T WaitForCompletion() => result;
-    }
+    public readonly struct AsyncOperationHandle<T> { readonly T result; public AsyncOperationHandle(T result) => this.result = result; public T WaitForCompletion() => result; }
 
     public class AssetReference
     {

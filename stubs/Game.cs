@@ -30,24 +30,17 @@ namespace RoR2
 
     public sealed class ItemDef : ScriptableObject
     {
-        public string nameToken, pickupToken, descriptionToken, loreToken;
+        public string nameToken, pickupToken, descriptionToken, loreToken; public bool canRemove, hidden; public ItemTag[] tags;
+        public Sprite pickupIconSprite; public GameObject pickupModelPrefab; public ItemIndex itemIndex = ItemIndex.None;
+        public AssetReference pickupIconSpriteReference, pickupModelReference;
         ItemTierDef _itemTierDef = null;
         public ItemTier tier => _itemTierDef ? _itemTierDef.tier : ItemTier.NoTier;
-        public bool canRemove, hidden;
-        public ItemTag[] tags;
-        public Sprite pickupIconSprite;
-        public GameObject pickupModelPrefab;
-        public AssetReference pickupIconSpriteReference, pickupModelReference;
-        public ItemIndex itemIndex = ItemIndex.None;
     }
 
     public sealed class BuffDef : ScriptableObject
     {
-        public Sprite iconSprite;
-        public Color buffColor;
-        public bool canStack, isDebuff, isCooldown, ignoreGrowthNectar;
-        public ItemDef[] itemAssociation;
-        public BuffIndex buffIndex = BuffIndex.None;
+        public Sprite iconSprite; public Color buffColor; public bool canStack, isDebuff, isCooldown, ignoreGrowthNectar;
+        public ItemDef[] itemAssociation; public BuffIndex buffIndex = BuffIndex.None;
     }
 
     public struct ProcChainMask
@@ -61,20 +54,14 @@ namespace RoR2
 
     public sealed class DamageInfo
     {
-        public float damage, procCoefficient = 1f;
-        public Vector3 position;
-        public bool crit, rejected, delayedDamageSecondHalf;
-        public DotController.DotIndex dotIndex = DotController.DotIndex.None;
-        public ProcChainMask procChainMask;
+        public float damage, procCoefficient = 1f; public Vector3 position; public bool crit, rejected, delayedDamageSecondHalf;
+        public DotController.DotIndex dotIndex = DotController.DotIndex.None; public ProcChainMask procChainMask;
     }
 
     public sealed class DamageReport
     {
-        public DamageInfo damageInfo;
-        public CharacterBody attackerBody, victimBody;
-        public HealthComponent victim;
-        public TeamIndex attackerTeamIndex, victimTeamIndex;
-        public float damageDealt;
+        public DamageInfo damageInfo; public CharacterBody attackerBody, victimBody; public HealthComponent victim;
+        public TeamIndex attackerTeamIndex, victimTeamIndex; public float damageDealt;
 
         // Built as the game does for a hit, the teams taken from the bodies.
         public DamageReport(DamageInfo damageInfo, CharacterBody attacker, CharacterBody victim)
@@ -103,9 +90,7 @@ namespace RoR2
     public sealed class CharacterBody : MonoBehaviour
     {
         readonly List<(BuffDef buff, float end)> timedBuffs = new();
-        public Inventory inventory;
-        public float damage;
-        public TeamIndex teamIndex;
+        public Inventory inventory; public float damage; public TeamIndex teamIndex;
         void Awake() => inventory = gameObject.GetComponent<Inventory>();
         // Each stack ends on its own once the game clock reaches its time.
         public void AddTimedBuff(BuffDef buff, float duration) => timedBuffs.Add((buff, Run.time + duration));
@@ -153,15 +138,9 @@ namespace RoR2
     {
         public enum FalloffModel { None, Linear }
         public static readonly List<(float time, BlastAttack blast)> fired = new();
-        public GameObject attacker, inflictor;
-        public TeamIndex teamIndex;
-        public AttackerFiltering attackerFiltering;
-        public Vector3 position;
-        public float radius, baseDamage, baseForce, procCoefficient = 1f;
-        public bool crit;
-        public DamageColorIndex damageColorIndex;
-        public DamageTypeExtended damageType;
-        public ProcChainMask procChainMask;
+        public GameObject attacker, inflictor; public TeamIndex teamIndex; public AttackerFiltering attackerFiltering;
+        public Vector3 position; public float radius, baseDamage, baseForce, procCoefficient = 1f; public bool crit;
+        public DamageColorIndex damageColorIndex; public DamageTypeExtended damageType; public ProcChainMask procChainMask;
         public FalloffModel falloffModel = FalloffModel.Linear;
         public void Fire() => fired.Add((Run.time, this));
     }
@@ -240,7 +219,7 @@ namespace RoR2
             display.GetComponent<ItemDisplay>().rendererInfos = new[]
                 { new CharacterModel.RendererInfo { defaultMaterial = gem }, new CharacterModel.RendererInfo { defaultMaterialAddress = new(RunesKey) } };
             assets[Rings + "IceRing.asset"] = iceRing = new ItemDef { name = "IceRing", pickupIconSpriteReference = new(IconKey), pickupModelReference = new(ModelKey) };
-            assets["RoR2/Base/Common/Tier2Def.asset"] = new ItemTierDef { name = "Tier2Def", tier = ItemTier.Tier2 };
+            assets["RoR2/Base/Common/Tier2Def.asset"] = new ItemTierDef { tier = ItemTier.Tier2 };
             // Two bodies share a rule set with the display given directly, one names it by address,
             // and one does not show the ice ring.
             var shared = Shows(new ItemDisplayRule { followerPrefab = display });
@@ -264,8 +243,7 @@ namespace RoR2
             }
             void Body(string name, ItemDisplayRuleSet rules)
             {
-                var body = new GameObject(name); var bodyModel = new GameObject("Model", typeof(CharacterModel));
-                bodyModel.transform.SetParent(body.transform); bodyModel.GetComponent<CharacterModel>().itemDisplayRuleSet = rules;
+                var body = new GameObject(name, typeof(CharacterModel)); body.GetComponent<CharacterModel>().itemDisplayRuleSet = rules;
                 BodyCatalog.allBodyPrefabs.Add(body);
             }
         }

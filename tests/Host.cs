@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using RoR2;
 using RoR2.Orbs;
 using UnityEngine;
@@ -46,4 +47,7 @@ internal static class Host
 
     internal static void Hit(CharacterBody player, CharacterBody monster, float damage, bool crit = false) =>
         GlobalEventManager.ServerDamageDealt(new DamageReport(new DamageInfo { damage = damage, position = new Vector3(1f, 2f, 3f), crit = crit }, player, monster));
+
+    internal static DisplayRuleGroup[] BandDisplays() => BodyCatalog.allBodyPrefabs
+        .Select(b => b.GetComponentsInChildren<CharacterModel>(true)[0].itemDisplayRuleSet.GetItemDisplayRuleGroup(Plugin.Item.itemIndex)).ToArray();
 }

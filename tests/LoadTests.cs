@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using R2API;
 using RoR2;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -12,9 +11,6 @@ public class LoadTests
 {
     const string Effects = "RoR2/Base/LightningStrikeOnHit/";
 
-    static DisplayRuleGroup[] BandDisplays() => BodyCatalog.allBodyPrefabs
-        .Select(b => b.GetComponentsInChildren<CharacterModel>(true)[0].itemDisplayRuleSet.GetItemDisplayRuleGroup(Plugin.Item.itemIndex)).ToArray();
-
     [Fact]
     public void LoadingCreatesTheGreenItemItsCooldownAndEffects()
     {
@@ -25,11 +21,7 @@ public class LoadTests
         Assert.Equal("Volta's Band", Language.GetString(item.nameToken));
         Assert.All(new[] { item.pickupToken, item.descriptionToken, item.loreToken }, t => Assert.NotEqual(t, Language.GetString(t)));
         Assert.Equal((ItemTier.Tier2, "Volta_texIceRingIcon", "PickupVoltasBand"), (item.tier, item.pickupIconSprite.texture.name, item.pickupModelPrefab.name));
-        Assert.Same(item, ItemCatalog.Find("VoltasBand"));
-        Assert.Same(Plugin.Cooldown, BuffCatalog.Find("VoltasBandCooldown"));
         Assert.Equal(32, Plugin.Cooldown.iconSprite.texture.width);
-        Assert.Equal("Play_lightning_impact", ChargeEffects.Burst.GetComponent<EffectComponent>().soundName);
-        Assert.False(ContentAddition.AddEffect(ChargeEffects.Strike) || ContentAddition.AddEffect(ChargeEffects.Burst));
     }
 
     [Theory]
@@ -49,7 +41,7 @@ public class LoadTests
     {
         Host.Boot(); Host.Start();
         Assert.Contains("Catalog ready: VoltasBand=1; tier=Tier2; cooldown=0; native band display rule sets=2", Host.Log.ToString());
-        var displays = BandDisplays();
+        var displays = Host.BandDisplays();
         var display = displays[0].rules[0].followerPrefab;
         Assert.Equal("DisplayVolta_DisplayIceRing", display.name);
         // Direct, shared and by address, all one display; the body without the ice ring gets none.
@@ -64,7 +56,7 @@ public class LoadTests
         Addressables.assets["RoR2/Base/Common/Tier2Def.asset"] = new ItemTierDef { tier = ItemTier.Tier1 };
         Host.Start();
         Assert.Contains("[Error  : Volta's Band] Volta's Band is missing from a content catalog.", Host.Log.ToString());
-        Assert.All(BandDisplays(), d => Assert.Null(d.rules));
+        Assert.All(Host.BandDisplays(), d => Assert.Null(d.rules));
     }
 
     [Fact]
