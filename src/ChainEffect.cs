@@ -1,6 +1,5 @@
 using RoR2;
 using RoR2.Orbs;
-using UnityEngine;
 using UnityEngine.Networking;
 
 namespace VoltasBand;

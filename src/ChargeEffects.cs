@@ -1,4 +1,3 @@
-using System.Reflection;
 using R2API;
 using RoR2;
 using RoR2.Orbs;
