@@ -38,7 +38,7 @@ internal static class ChainEffect
         mask.AddProc(ProcType.Rings);
         // Ten stacks with lifetimes of 1 to 10 seconds, so the buff count shows seconds left and
         // any stack blocks another activation for the full 10 seconds.
-        for (int second = 1; second <= 10; ++second)
+        for (int second = 1; second <= Balance.Cooldown; ++second)
             attacker.AddTimedBuff(cooldown, second);
         // Strike delays come to 0.1 and 0.6 seconds.
         for (int strike = 0; strike < 2; ++strike)
