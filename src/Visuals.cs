@@ -100,9 +100,9 @@ internal static class Visuals
 
     static float GemFace(float u, float v, float x, float y, float rx, float ry)
     {
-        float nx = (u - x) / rx, ny = (v - y) / ry, square = Mathf.Sqrt(nx * nx + ny * ny);
+        float nx = (u - x) / rx, ny = (v - y) / ry, distance = Mathf.Sqrt(nx * nx + ny * ny);
         // Full strength inside 0.8 of the ellipse radius, fading to zero at 1.1.
-        return 1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(.8f, 1.1f, square));
+        return 1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(.8f, 1.1f, distance));
     }
 
     internal static Sprite LightningIcon(Sprite source)
@@ -159,9 +159,9 @@ internal static class Visuals
         var model = PrefabAPI.InstantiateClone(source, name, false);
         foreach (var renderer in model.GetComponentsInChildren<Renderer>(true))
         {
-            var myMaterials = renderer.sharedMaterials;
-            for (int i = 0; i < myMaterials.Length; ++i) myMaterials[i] = LightningMaterial(myMaterials[i]);
-            renderer.sharedMaterials = myMaterials;
+            var sharedMaterials = renderer.sharedMaterials;
+            for (int i = 0; i < sharedMaterials.Length; ++i) sharedMaterials[i] = LightningMaterial(sharedMaterials[i]);
+            renderer.sharedMaterials = sharedMaterials;
         }
         foreach (var display in model.GetComponentsInChildren<ItemDisplay>(true))
         {
